@@ -15,7 +15,6 @@ namespace Infragistics.Controls.Menus
 	using System.Windows.Markup;
 	using System.Windows.Media.Animation;
 	using System.Windows.Threading;
-	using Infragistics.Collections;
 	using Infragistics.AutomationPeers;
 	using Infragistics.Controls.Primitives;
     using Infragistics;
