@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows;
 using System.Windows.Automation.Peers;
 using System.Windows.Controls;
@@ -45,14 +46,14 @@ namespace Infragistics.AutomationPeers
         #region GetChildrenCore
         /// <summary>
         /// Child peers are built from the item's own element children rather than through item
-        /// peers. An existing peer is reused before a new one is created, and elements that yield
-        /// no peer are skipped.
+        /// peers. An existing peer is reused before a new one is created; entries that are not
+        /// elements, and elements that yield no peer, are skipped.
         /// </summary>
         protected override List<AutomationPeer> GetChildrenCore()
         {
             List<AutomationPeer> childPeers = new List<AutomationPeer>(this.OwningTreeItem.Items.Count);
             AutomationPeer peer;
-            foreach (UIElement o in this.OwningTreeItem.Items)
+            foreach (UIElement o in this.OwningTreeItem.Items.OfType<UIElement>())
             {
                 peer = UIElementAutomationPeer.FromElement(o);
                 if (peer == null)
@@ -281,8 +282,10 @@ namespace Infragistics.AutomationPeers
         {
             get
             {
-                // The selection container is reported as this peer itself, not as the tree's peer.
-                return this.ProviderFromPeer(this);
+                // The selection container is the owning tree's peer; an item without a tree has none.
+                XamTree tree = this.OwningTreeItem.XamTree;
+
+                return tree == null ? null : this.ProviderFromPeer(UIElementAutomationPeer.CreatePeerForElement(tree));
             }
         }
         #endregion // SelectionContainer
@@ -312,9 +315,9 @@ namespace Infragistics.AutomationPeers
                 case "IsExpanded":
                     {
                         // This handler runs after IsExpanded has already changed. So the current
-                        // value is passed as the old state and its negation as the new state.
-                        this.RaiseExpandCollapsePropertyChangedEvent(this.OwningTreeItem.IsExpanded, 
-                                                                   !this.OwningTreeItem.IsExpanded);
+                        // value is passed as the new state and its negation as the old state.
+                        this.RaiseExpandCollapsePropertyChangedEvent(!this.OwningTreeItem.IsExpanded, 
+                                                                   this.OwningTreeItem.IsExpanded);
                         break;
                     }
             }

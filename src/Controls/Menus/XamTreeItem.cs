@@ -1508,7 +1508,7 @@ namespace Infragistics.Controls.Menus
 			// present.
 			if (itemTemplate == null &&
 				hierarchicalItemTemplate == null &&
-				displayMemberPath != null)
+				!string.IsNullOrEmpty(displayMemberPath))
 			{
 				Binding binding = new Binding(displayMemberPath);
 				binding.Source = data;
@@ -1594,16 +1594,27 @@ namespace Infragistics.Controls.Menus
 			}
 
 			// In Auto mode the check state of this item and its descendants is replayed now that a
-			// tree is known; null is not pushed out to relatives.
+			// tree is known; null is not pushed out to relatives. A generated container takes a
+			// checked or unchecked parent's value instead, since its unrealized siblings would
+			// otherwise recompute the parent.
 			if (_tree != null &&
 				this.IsTempItem == false &&
 				_tree.CheckBoxMode == CheckBoxMode.Auto)
 			{
-				this.WalkThroughChildrenAndEnsureCheckState();
+				XamTreeItem parentItem = _tree.ResolveItem(_parentItem);
 
-				if (this.IsChecked != null)
+				if (this.IsGenerated && parentItem != null && parentItem.IsChecked != null)
 				{
-					this.UpdateAllRelativesCheckState();
+					this.SetIsCheckedSilently(parentItem.IsChecked);
+				}
+				else
+				{
+					this.WalkThroughChildrenAndEnsureCheckState();
+
+					if (this.IsChecked != null)
+					{
+						this.UpdateAllRelativesCheckState();
+					}
 				}
 			}
 
@@ -1894,7 +1905,7 @@ namespace Infragistics.Controls.Menus
 		{
 			if (_tree != null)
 			{
-				_tree.ActiveItem = this;
+				_tree.ActiveItem = this.DataResolved;
 				_tree.Focus();
 			}
 		}

@@ -54,11 +54,14 @@ namespace Infragistics.Controls.Menus
 				if ( owningControl == null )
 					owningControl = _tree;
 
-				// Only the upper bound is checked. A negative index is passed on to Items.
-				if ( index >= owningControl.Items.Count )
+				if ( index < 0 || index >= owningControl.Items.Count )
 					return null;
 
 				object item = owningControl.Items[index];
+
+				// An item declared in XAML has no tree until its parent is expanded.
+				if ( _tree == null )
+					return item as XamTreeItem;
 
 				// Attempt to get it via the resolve method
 				//
