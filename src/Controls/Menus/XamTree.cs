@@ -708,7 +708,7 @@ namespace Infragistics.Controls.Menus
                 this._nodes[item] = node;
             }
 
-            if (node.DefaultItemsContainer == null)
+            if (node.DefaultItemsContainer == null && defaultItemsContainer != null)
             {
                 node.DefaultItemsContainer = defaultItemsContainer;
             }
