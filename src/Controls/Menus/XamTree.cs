@@ -824,7 +824,7 @@ namespace Infragistics.Controls.Menus
 
                 this.AddToSelection(item);
             }
-            else if (extended && (modifiers & ModifierKeys.Shift) != 0 && this.ActiveItem != null)
+            else if (extended && (modifiers & ModifierKeys.Shift) != 0)
             {
                 List<XamTreeItem> visibleItems = this.GetVisibleItems();
                 int from = IndexOfKey(visibleItems, this.ActiveItem);
