@@ -187,17 +187,22 @@ namespace XamTreeTests
         }
 
         [Fact]
-        public void ScrollItemIntoViewExpandsTheAncestors()
+        public void ScrollItemIntoViewExpandsTheAncestorsAndBringsTheRealItemIntoView()
         {
             Wpf.Run(() =>
             {
                 XamTree tree = Bound(new Node("Europe", new Node("France")));
                 Wpf.Show(tree);
                 XamTreeItem root = tree.XamTreeItems[0];
+                object shown = null;
+                tree.AddHandler(FrameworkElement.RequestBringIntoViewEvent, new RequestBringIntoViewEventHandler((sender, e) => shown = e.TargetObject), true);
 
+                // The child of a collapsed item is a temporary container until the expansion's layout.
                 root.XamTreeItems[0].ScrollItemIntoView();
-
                 Assert.True(root.IsExpanded);
+                Wpf.Layout(tree);
+
+                Assert.Same(Part<ContentPresenter>(root.XamTreeItems[0], "Header"), shown);
             });
         }
 

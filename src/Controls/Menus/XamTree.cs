@@ -1199,12 +1199,29 @@ namespace Infragistics.Controls.Menus
 
         /// <summary>
         /// Expands the item's ancestors and brings the item into view after layout, or once it is loaded.
+        /// A temporary item never loads: the real container that the layout makes for its data is
+        /// brought into view instead.
         /// </summary>
         internal void ScrollItemIntoView(XamTreeItem item)
         {
             for (XamTreeItem parent = this.ResolveItem(item.ParentItem); parent != null; parent = this.ResolveItem(parent.ParentItem))
             {
                 parent.SetCurrentValue(XamTreeItem.IsExpandedProperty, true);
+            }
+
+            if (item.IsTempItem)
+            {
+                this.Dispatcher.BeginInvoke(DispatcherPriority.Loaded, new Action(delegate
+                {
+                    XamTreeItem node = this.ResolveItem(item.DataResolved);
+
+                    if (node != null && !node.IsTempItem)
+                    {
+                        this.ScrollItemIntoView(node);
+                    }
+                }));
+
+                return;
             }
 
             if (!item.IsLoaded)
