@@ -1,10 +1,9 @@
 using System;
-using System.Threading.Tasks;
+using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Automation;
 using System.Windows.Automation.Peers;
 using System.Windows.Interop;
-using System.Windows.Threading;
 using Infragistics.AutomationPeers;
 using Infragistics.Controls.Menus;
 using Xunit;
@@ -49,26 +48,56 @@ namespace XamTreeTests
         {
             Wpf.Run(() =>
             {
-                Window window = Wpf.Show(Declared(Item("root")));
-                IntPtr handle = new WindowInteropHelper(window).Handle;
+                IntPtr handle = new WindowInteropHelper(Wpf.Show(Declared(Item("root")))).Handle;
                 string container = null;
 
-                // A client of UI Automation runs off the window's thread while the window pumps.
-                Task client = Task.Run(() =>
+                Assert.True(Wpf.Client(() =>
                 {
-                    AutomationElement item = AutomationElement.FromHandle(handle).FindFirst(
-                        TreeScope.Descendants, new PropertyCondition(AutomationElement.ClassNameProperty, "XamTreeItem"));
-                    SelectionItemPattern pattern = (SelectionItemPattern)item.GetCurrentPattern(SelectionItemPattern.Pattern);
+                    SelectionItemPattern pattern = (SelectionItemPattern)FirstItem(handle).GetCurrentPattern(SelectionItemPattern.Pattern);
 
                     container = pattern.Current.SelectionContainer.Current.ClassName;
-                });
-                DispatcherFrame frame = new DispatcherFrame();
-                Task.WhenAny(client, Task.Delay(TimeSpan.FromSeconds(30))).ContinueWith(done => frame.Continue = false);
-                Dispatcher.PushFrame(frame);
-
-                Assert.True(client.Wait(0));
+                }));
                 Assert.Equal("XamTree", container);
             });
+        }
+
+        [Fact]
+        public void ClientsHearTheNewExpansionState()
+        {
+            Wpf.Run(() =>
+            {
+                XamTreeItem root = Item("root", Item("child"));
+                IntPtr handle = new WindowInteropHelper(Wpf.Show(Declared(root))).Handle;
+                List<ExpandCollapseState> heard = new List<ExpandCollapseState>();
+                AutomationPropertyChangedEventHandler listener = (sender, e) =>
+                {
+                    lock (heard)
+                    {
+                        heard.Add((ExpandCollapseState)Convert.ToInt32(e.NewValue));
+                    }
+                };
+
+                Assert.True(Wpf.Client(() => Automation.AddAutomationPropertyChangedEventHandler(
+                    FirstItem(handle), TreeScope.Element, listener, ExpandCollapsePattern.ExpandCollapseStateProperty)));
+                Assert.True(Wpf.PumpUntil(() => AutomationPeer.ListenerExists(AutomationEvents.PropertyChanged)));
+
+                root.IsExpanded = true;
+                Wpf.PumpUntil(() => heard.Count == 1);
+                root.IsExpanded = false;
+                Wpf.PumpUntil(() => heard.Count == 2);
+                Wpf.Client(Automation.RemoveAllEventHandlers);
+
+                Assert.Equal(new[] { ExpandCollapseState.Expanded, ExpandCollapseState.Collapsed }, heard);
+            });
+        }
+
+        /// <summary>
+        /// The first tree item in the window, as a client of UI Automation sees it.
+        /// </summary>
+        private static AutomationElement FirstItem(IntPtr handle)
+        {
+            return AutomationElement.FromHandle(handle).FindFirst(
+                TreeScope.Descendants, new PropertyCondition(AutomationElement.ClassNameProperty, "XamTreeItem"));
         }
     }
 }

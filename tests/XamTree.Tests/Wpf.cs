@@ -1,6 +1,7 @@
 using System;
 using System.Runtime.ExceptionServices;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Threading;
 using Xunit;
@@ -58,6 +59,34 @@ namespace XamTreeTests
             Layout(window);
 
             return window;
+        }
+
+        /// <summary>
+        /// Lets the window's thread pump until the condition holds, for at most 30 seconds; tells whether it holds.
+        /// </summary>
+        public static bool PumpUntil(Func<bool> condition)
+        {
+            DateTime end = DateTime.Now.AddSeconds(30);
+
+            while (!condition() && DateTime.Now < end)
+            {
+                Dispatcher.CurrentDispatcher.Invoke(DispatcherPriority.Background, new Action(delegate { }));
+                Thread.Sleep(10);
+            }
+
+            return condition();
+        }
+
+        /// <summary>
+        /// Runs a client of UI Automation off the window's thread while the window pumps; tells whether it ended in time.
+        /// </summary>
+        public static bool Client(Action client)
+        {
+            Task task = Task.Run(client);
+
+            PumpUntil(() => task.IsCompleted);
+
+            return task.Wait(0);
         }
 
         /// <summary>
