@@ -67,12 +67,12 @@ namespace XamTreeTests
         public static bool PumpUntil(Func<bool> condition)
         {
             DateTime end = DateTime.Now.AddSeconds(30);
+            DispatcherFrame frame = new DispatcherFrame();
+            DispatcherTimer timer = new DispatcherTimer(TimeSpan.FromMilliseconds(10), DispatcherPriority.Background,
+                (sender, e) => frame.Continue = !condition() && DateTime.Now < end, Dispatcher.CurrentDispatcher);
 
-            while (!condition() && DateTime.Now < end)
-            {
-                Dispatcher.CurrentDispatcher.Invoke(DispatcherPriority.Background, new Action(delegate { }));
-                Thread.Sleep(10);
-            }
+            Dispatcher.PushFrame(frame);
+            timer.Stop();
 
             return condition();
         }
