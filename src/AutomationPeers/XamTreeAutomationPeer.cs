@@ -27,10 +27,10 @@ namespace Infragistics.AutomationPeers
 		/// </summary>
 		protected override List<AutomationPeer> GetChildrenCore()
 		{
-			List<AutomationPeer> automationPeerList = new List<AutomationPeer>(this.OwningWebTree.Items.Count);
+			List<AutomationPeer> automationPeerList = new List<AutomationPeer>(this.OwningTree.Items.Count);
 			AutomationPeer automationPeer;
 
-			foreach (var item in this.OwningWebTree.Items)
+			foreach (var item in this.OwningTree.Items)
 			{
 				// Items that are not UIElements (such as plain data objects) are skipped, so they
 				// never appear in the automation tree.
@@ -71,7 +71,7 @@ namespace Infragistics.AutomationPeers
 		/// </summary>
 		protected override AutomationControlType GetAutomationControlTypeCore()
 		{
-			return System.Windows.Automation.Peers.AutomationControlType.Tree;
+			return AutomationControlType.Tree;
 		}
 
 		/// <summary>
@@ -87,25 +87,25 @@ namespace Infragistics.AutomationPeers
 		/// </summary>
 		protected override string GetNameCore()
 		{
-			string str = base.GetNameCore();
-			if (string.IsNullOrEmpty(str))
+			string name = base.GetNameCore();
+			if (string.IsNullOrEmpty(name))
 			{
 				// The name falls back in order: the base name, then the name of the labelling
 				// element, then the control's Name identifier.
 				AutomationPeer labelPeer = this.GetLabeledByCore();
 				if (labelPeer != null)
 				{
-					str = labelPeer.GetName();
+					name = labelPeer.GetName();
 				}
 				// An empty Name is also returned unchanged, so the result may be empty when no
 				// source supplies a name.
-				if (string.IsNullOrEmpty(str) && this.OwningWebTree.Name != null)
+				if (string.IsNullOrEmpty(name) && this.OwningTree.Name != null)
 				{
-					str = this.OwningWebTree.Name;
+					name = this.OwningTree.Name;
 				}
 			}
 
-			return str;
+			return name;
 		}
 
 		/// <summary>
@@ -119,13 +119,13 @@ namespace Infragistics.AutomationPeers
 			return null;
 		}
 
-		private XamTree OwningWebTree { get { return (XamTree)base.Owner; } }
+		private XamTree OwningTree { get { return (XamTree)base.Owner; } }
 		/// <summary>
 		/// Gets the currently selected item(s) of the owning XamTree.
 		/// </summary>
 		public IRawElementProviderSimple[] GetSelection()
 		{
-			List<XamTreeItem> selectedItemList = this.OwningWebTree.GetSelectedXamTreeItems();
+			List<XamTreeItem> selectedItemList = this.OwningTree.GetSelectedXamTreeItems();
 			List<IRawElementProviderSimple> providers = new List<IRawElementProviderSimple>(selectedItemList.Count);
 			AutomationPeer automationPeer;
 
@@ -150,7 +150,7 @@ namespace Infragistics.AutomationPeers
 			{
 				// Only Extended counts as multiple selection; every other selection type reports
 				// false.
-				if (this.OwningWebTree.SelectionType == ItemSelectionType.Extended)
+				if (this.OwningTree.SelectionType == ItemSelectionType.Extended)
 					return true;
 
 				return false;
