@@ -162,7 +162,7 @@ namespace Infragistics.Controls.Menus
 
 			XamTreeItem IEnumerator<XamTreeItem>.Current
 			{
-				get { return ((System.Collections.IEnumerator)this).Current as XamTreeItem; }
+				get { return _list[_index]; }
 			}
 
 			public object Current
